@@ -64,6 +64,10 @@ namespace Ixvera.Proglibs.Ipc2
                 catch (ObjectDisposedException)
                 {
                 }
+                catch (InvalidOperationException)
+                {
+                    // UnregisterServerImpl stopped the listener before the first accept.
+                }
             }) { IsBackground = true, Name = "Ipc2 listener" }.Start();
         }
 
