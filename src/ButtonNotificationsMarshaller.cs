@@ -9,7 +9,7 @@ public static class ButtonNotificationsMarshaller
 	/// </summary>
 	public static int SizeOf(IButtonNotifications value)
 	{
-		return 4;
+		return Ixvera.Proglibs.Ipc2.FundamentalProperties.StubIdSize;
 	}
 
 	public static void Encode(BinaryWriter toSend, IButtonNotifications buttonNotifications, Ixvera.Proglibs.Ipc2.ConnectionHandler ch, IInterfaceBrokers brokers)

@@ -76,7 +76,7 @@ namespace Ixvera.IFace.Peripheralsi
             // the root proxy and the server version.
             IntMarshaller.Encode(toSend.Writer, 0, ch);
             ByteMarshaller.Encode(toSend.Writer, 0, ch);
-            IntMarshaller.Encode(toSend.Writer, 0, ch);
+            IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS__CONNECT, ch);
             // The reply is decoded in the order the stub encoded it: the peripherals reference
             // first, then the version string.
             ByteStream result = ch.Send(toSend, true);
@@ -85,7 +85,7 @@ namespace Ixvera.IFace.Peripheralsi
             ch.Free(result);
             // The reply buffer is freed before the version check, so a failed assertion does not
             // leak it.
-            Dus.Assert(serverVersion == CLIENT_VERSION, "Server version differs from client version (" + serverVersion + " != 6.2.0)"); 
+            Dus.Assert(serverVersion == CLIENT_VERSION, "Server version differs from client version (" + serverVersion + " != " + CLIENT_VERSION + ")"); 
             return connectorProxy;
         }
         

@@ -13,7 +13,7 @@ namespace Ixvera.IFace.Peripheralsi
     {
         public static int SizeOf(IPeripherals value)
         {
-            return 4;
+            return FundamentalProperties.StubIdSize;
         }
         
         public static void Encode(BinaryWriter toSend, IPeripherals peripherals, ConnectionHandler ch, IInterfaceBrokers brokers)

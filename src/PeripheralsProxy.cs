@@ -52,12 +52,11 @@ namespace Ixvera.IFace.Peripheralsi
             // dropped from the local table.
             if (mConnectionHandler.IsConnected)
             {
-                // 13 bytes: a 9-byte header plus the 4-byte count. Method 1 is the
-                // remove-reference call.
+                // 13 bytes: a 9-byte header plus the 4-byte count.
                 ByteStream toSend = mConnectionHandler.Allocate(13);
                 IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
                 ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-                IntMarshaller.Encode(toSend.Writer, 1, mConnectionHandler);
+                IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS__REMOVE_REF, mConnectionHandler);
                 IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
                 ByteStream result = mConnectionHandler.Send(toSend, true);
                 mConnectionHandler.Free(result);
@@ -84,7 +83,7 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream toSend = mConnectionHandler.Allocate(sizeOf);
             IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(toSend.Writer, 2, mConnectionHandler);
+            IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS_REGISTER_CLIENT, mConnectionHandler);
             StringMarshaller.Encode(toSend.Writer, name, mConnectionHandler);
             ByteStream result = mConnectionHandler.Send(toSend, true);
             // A null reply means the connection dropped, and a method with a return value cannot
@@ -106,7 +105,7 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream toSend = mConnectionHandler.Allocate(sizeOf);
             IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(toSend.Writer, 3, mConnectionHandler);
+            IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS_REGISTER_SNMP_SETTINGS, mConnectionHandler);
             StringMarshaller.Encode(toSend.Writer, name, mConnectionHandler);
             SnmpSettingsMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
             ByteStream result = mConnectionHandler.Send(toSend, true);
@@ -124,7 +123,7 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream toSend = mConnectionHandler.Allocate(sizeOf);
             IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(toSend.Writer, 4, mConnectionHandler);
+            IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS_UNREGISTER_SNMP_SETTINGS, mConnectionHandler);
             SnmpSettingsMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
             ByteStream result = mConnectionHandler.Send(toSend, true);
             mConnectionHandler.Free(result);
@@ -140,7 +139,7 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream toSend = mConnectionHandler.Allocate(sizeOf);
             IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(toSend.Writer, 5, mConnectionHandler);
+            IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS_REGISTER_WSD_SETTINGS, mConnectionHandler);
             StringMarshaller.Encode(toSend.Writer, name, mConnectionHandler);
             WsdPrintSettingsMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
             ByteStream result = mConnectionHandler.Send(toSend, true);
@@ -156,7 +155,7 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream toSend = mConnectionHandler.Allocate(sizeOf);
             IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(toSend.Writer, 6, mConnectionHandler);
+            IntMarshaller.Encode(toSend.Writer, (int)FunctionID.PERIPHERALS_UNREGISTER_WSD_SETTINGS, mConnectionHandler);
             WsdPrintSettingsMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
             ByteStream result = mConnectionHandler.Send(toSend, true);
             mConnectionHandler.Free(result);

@@ -10,7 +10,7 @@ public static class PeripheralsStateNotificationsMarshaller
 {
 	public static int SizeOf(IPeripheralsStateNotifications value)
 	{
-		return 4;
+		return Ixvera.Proglibs.Ipc2.FundamentalProperties.StubIdSize;
 	}
 
 	public static void Encode(BinaryWriter toSend, IPeripheralsStateNotifications peripheralsStateNotifications, Ixvera.Proglibs.Ipc2.ConnectionHandler ch, IInterfaceBrokers brokers)

@@ -13,7 +13,7 @@ namespace Ixvera.IFace.Peripheralsi
     {
         public static int SizeOf(IServerSession value)
         {
-            return 4;
+            return FundamentalProperties.StubIdSize;
         }
         
         public static void Encode(BinaryWriter toSend, IServerSession serverSession, ConnectionHandler ch, IInterfaceBrokers brokers)

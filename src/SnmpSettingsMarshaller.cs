@@ -11,7 +11,7 @@ namespace Ixvera.IFace.Peripheralsi
     {
         public static int SizeOf(ISnmpSettings value) 
         {
-            return 4; // service side object
+            return FundamentalProperties.StubIdSize; // service side object
         }
         
         public static void Encode(BinaryWriter toSend, ISnmpSettings snmpSettings, ConnectionHandler ch, IInterfaceBrokers brokers)

@@ -13,9 +13,7 @@ namespace Ixvera.IFace.Peripheralsi
         /// </summary>
         public static int SizeOf(IWsdPrintSettings value)
         {
-            int size = 0;
-            size += 4;
-            return size;
+            return FundamentalProperties.StubIdSize;
         }
 
         public static void Encode(System.IO.BinaryWriter toSend, IWsdPrintSettings wsdPrintSettings, Ixvera.Proglibs.Ipc2.ConnectionHandler ch, IInterfaceBrokers brokers)

@@ -54,9 +54,8 @@ namespace Ixvera.IFace.Peripheralsi
                 ByteStream byteStreamProxyTemp = mConnectionHandler.Allocate(13);
                 IntMarshaller.Encode(byteStreamProxyTemp.Writer, StubId, mConnectionHandler);
                 ByteMarshaller.Encode(byteStreamProxyTemp.Writer, mModuleId, mConnectionHandler);
-                // 45 is the remove-reference function id; the stub decodes the count that follows
-                // and lowers its own count by it.
-                IntMarshaller.Encode(byteStreamProxyTemp.Writer, 45, mConnectionHandler);
+                // The stub decodes the count that follows and lowers its own count by it.
+                IntMarshaller.Encode(byteStreamProxyTemp.Writer, (int)FunctionID.WSDPRINTSETTINGS__REMOVE_REF, mConnectionHandler);
                 // Sends the whole local count at once, so the stub drops every reference this
                 // proxy holds in one message.
                 IntMarshaller.Encode(byteStreamProxyTemp.Writer, mReferenceCount, mConnectionHandler);
@@ -88,7 +87,7 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(requestData.Writer, 46, mConnectionHandler);
+            IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_ENABLED, mConnectionHandler);
             ByteStream responseData = mConnectionHandler.Send(requestData, true);
             // A null response means the connection dropped; there is no value to decode after
             // that.
@@ -105,12 +104,12 @@ namespace Ixvera.IFace.Peripheralsi
         /// </summary>
         public int GetMetaDataVersion()
         {
-            // Same 9-byte request layout as GetEnabled, with function id 47.
+            // Same 9-byte request layout as GetEnabled.
             int sizeOfRequestProxyTemp = 9;
             ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(requestData.Writer, 47, mConnectionHandler);
+            IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_META_DATA_VERSION, mConnectionHandler);
             ByteStream responseData = mConnectionHandler.Send(requestData, true);
             Dus.Assert(responseData != null, "The connection was lost unexpectedly during method call but 'WsdPrintSettings.GetMetaDataVersion' has a return value or out params!", "DUS", "C:\\agent01\\_work\\5\\b\\Release_x64\\interfaces\\InterMediates\\peripheralsi.ifcodegen\\generated\\cs2\\peripheralsi\\csharp2\\src\\WsdPrintSettingsProxy.cs", 112, "GetMetaDataVersion");
             int returnValue = IntMarshaller.Decode(responseData.Reader, mConnectionHandler);
@@ -123,12 +122,12 @@ namespace Ixvera.IFace.Peripheralsi
         /// </summary>
         public string GetEndPointReferenceAddress()
         {
-            // Same 9-byte request layout, function id 48; the reply is a marshalled string.
+            // Same 9-byte request layout; the reply is a marshalled string.
             int sizeOfRequestProxyTemp = 9;
             ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(requestData.Writer, 48, mConnectionHandler);
+            IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_END_POINT_REFERENCE_ADDRESS, mConnectionHandler);
             ByteStream responseData = mConnectionHandler.Send(requestData, true);
             Dus.Assert(responseData != null, "The connection was lost unexpectedly during method call but 'WsdPrintSettings.GetEndPointReferenceAddress' has a return value or out params!", "DUS", "C:\\agent01\\_work\\5\\b\\Release_x64\\interfaces\\InterMediates\\peripheralsi.ifcodegen\\generated\\cs2\\peripheralsi\\csharp2\\src\\WsdPrintSettingsProxy.cs", 131, "GetEndPointReferenceAddress");
             string returnValue = StringMarshaller.Decode(responseData.Reader, mConnectionHandler);
@@ -141,12 +140,12 @@ namespace Ixvera.IFace.Peripheralsi
         /// </summary>
         public string GetXAddress()
         {
-            // Same 9-byte request layout, function id 49; the reply is a marshalled string.
+            // Same 9-byte request layout; the reply is a marshalled string.
             int sizeOfRequestProxyTemp = 9;
             ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(requestData.Writer, 49, mConnectionHandler);
+            IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_XADDRESS, mConnectionHandler);
             ByteStream responseData = mConnectionHandler.Send(requestData, true);
             Dus.Assert(responseData != null, "The connection was lost unexpectedly during method call but 'WsdPrintSettings.GetXAddress' has a return value or out params!", "DUS", "C:\\agent01\\_work\\5\\b\\Release_x64\\interfaces\\InterMediates\\peripheralsi.ifcodegen\\generated\\cs2\\peripheralsi\\csharp2\\src\\WsdPrintSettingsProxy.cs", 150, "GetXAddress");
             string returnValue = StringMarshaller.Decode(responseData.Reader, mConnectionHandler);
@@ -159,12 +158,12 @@ namespace Ixvera.IFace.Peripheralsi
         /// </summary>
         public int GetWsdInstanceId()
         {
-            // Same 9-byte request layout, function id 50; the reply is a 4-byte int.
+            // Same 9-byte request layout; the reply is a 4-byte int.
             int sizeOfRequestProxyTemp = 9;
             ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
-            IntMarshaller.Encode(requestData.Writer, 50, mConnectionHandler);
+            IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_WSD_INSTANCE_ID, mConnectionHandler);
             ByteStream responseData = mConnectionHandler.Send(requestData, true);
             Dus.Assert(responseData != null, "The connection was lost unexpectedly during method call but 'WsdPrintSettings.GetWsdInstanceId' has a return value or out params!", "DUS", "C:\\agent01\\_work\\5\\b\\Release_x64\\interfaces\\InterMediates\\peripheralsi.ifcodegen\\generated\\cs2\\peripheralsi\\csharp2\\src\\WsdPrintSettingsProxy.cs", 169, "GetWsdInstanceId");
             int returnValue = IntMarshaller.Decode(responseData.Reader, mConnectionHandler);
