@@ -16,15 +16,15 @@ namespace Ixvera.IFace.Peripheralsi
         public static int SizeOf(ConsoleAttributes value)
         {
             int size = 0;
-            size += 1 + (value.Brightness.HasValue ? (int) IntMarshaller.SizeOf(value.Brightness.Value) : 0);
-            size += 1 + (value.Contrast.HasValue ? (int) IntMarshaller.SizeOf(value.Contrast.Value) : 0);
-            size += 1 + (value.Sharpness.HasValue ? (int) IntMarshaller.SizeOf(value.Sharpness.Value) : 0);
-            size += 1 + (value.HorizontalPosition.HasValue ? (int) IntMarshaller.SizeOf(value.HorizontalPosition.Value) : 0);
-            size += 1 + (value.VerticalPosition.HasValue ? (int) IntMarshaller.SizeOf(value.VerticalPosition.Value) : 0);
-            size += 1 + (value.HorizontalSize.HasValue ? (int) IntMarshaller.SizeOf(value.HorizontalSize.Value) : 0);
-            size += 1 + (value.VerticalSize.HasValue ? (int) IntMarshaller.SizeOf(value.VerticalSize.Value) : 0);
-            size += 1 + (value.RefreshRate.HasValue ? (int) IntMarshaller.SizeOf(value.RefreshRate.Value) : 0);
-            size += 1 + (value.DebounceValue.HasValue ? (int) IntMarshaller.SizeOf(value.DebounceValue.Value) : 0);
+            size += 1 + (value.Brightness.HasValue ? IntMarshaller.SizeOf(value.Brightness.Value) : 0);
+            size += 1 + (value.Contrast.HasValue ? IntMarshaller.SizeOf(value.Contrast.Value) : 0);
+            size += 1 + (value.Sharpness.HasValue ? IntMarshaller.SizeOf(value.Sharpness.Value) : 0);
+            size += 1 + (value.HorizontalPosition.HasValue ? IntMarshaller.SizeOf(value.HorizontalPosition.Value) : 0);
+            size += 1 + (value.VerticalPosition.HasValue ? IntMarshaller.SizeOf(value.VerticalPosition.Value) : 0);
+            size += 1 + (value.HorizontalSize.HasValue ? IntMarshaller.SizeOf(value.HorizontalSize.Value) : 0);
+            size += 1 + (value.VerticalSize.HasValue ? IntMarshaller.SizeOf(value.VerticalSize.Value) : 0);
+            size += 1 + (value.RefreshRate.HasValue ? IntMarshaller.SizeOf(value.RefreshRate.Value) : 0);
+            size += 1 + (value.DebounceValue.HasValue ? IntMarshaller.SizeOf(value.DebounceValue.Value) : 0);
             return size;
         }
 

@@ -221,7 +221,7 @@ internal class ServerSessionProxy : IServerSession, Ixvera.Proglibs.Ipc2.IProxy
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, (int)FunctionID.SERVERSESSION_REGISTER_CONSOLE_OBSERVER, mConnectionHandler);
 
         Ixvera.Proglibs.Ipc2.ByteStream reply = mConnectionHandler.Send(data, true);
-        Ixvera.Proglibs.Dus.Dus.Assert(reply != null, "The connection was lost unexpectedly during method call but '" + "ServerSession" + "." + "RegisterConsoleObserver" + "' has a return value or out params!", "DUS", @"C:\agent01\_work\5\b\Release_x64\interfaces\InterMediates\peripheralsi.ifcodegen\generated\cs2\peripheralsi\csharp2\src\ServerSessionProxy.cs", 220, "RegisterConsoleObserver");
+        Ixvera.Proglibs.Dus.Dus.Assert(reply != null, "The connection was lost unexpectedly during method call but 'ServerSession.RegisterConsoleObserver' has a return value or out params!", "DUS", @"C:\agent01\_work\5\b\Release_x64\interfaces\InterMediates\peripheralsi.ifcodegen\generated\cs2\peripheralsi\csharp2\src\ServerSessionProxy.cs", 220, "RegisterConsoleObserver");
         // The reply holds an interface id that ConsoleMarshaller turns into a proxy or a local
         // instance. The reply must be decoded before it is freed.
         Ixvera.IFace.Peripheralsi.IConsole result = Ixvera.IFace.Peripheralsi.ConsoleMarshaller.Decode(reply.Reader, mConnectionHandler, mBrokers);
