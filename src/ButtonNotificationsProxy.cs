@@ -49,9 +49,7 @@ internal class ButtonNotificationsProxy : IButtonNotifications, Ixvera.Proglibs.
         if (mConnectionHandler.IsConnected)
         {
             // 13 bytes = 4 (stub id) + 1 (module id) + 4 (function id) + 4 (reference count).
-            int size = 13;
-
-            Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(size);
+            Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(13);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(data.Writer, mModuleId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, (int)FunctionID.BUTTONNOTIFICATIONS__REMOVE_REF, mConnectionHandler);

@@ -38,7 +38,7 @@ internal class ButtonNotificationsStub : Ixvera.Proglibs.Ipc2.IStub
     {
         Ixvera.Proglibs.Ipc2.ByteStream result = null;
 
-        byte moduleId = Ixvera.Proglibs.Ipc2.ByteMarshaller.Decode(data.Reader, ch);
+        Ixvera.Proglibs.Ipc2.ByteMarshaller.Decode(data.Reader, ch);
         int methodId = Ixvera.Proglibs.Ipc2.IntMarshaller.Decode(data.Reader, ch);
         var methodType = (FunctionID)methodId;
         switch (methodType)
@@ -61,9 +61,8 @@ internal class ButtonNotificationsStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.NotifyButtonPressed(button);
 
-                int resultSize = 0;
                 // An empty reply is still required, because the server proxy waits for it.
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             default:

@@ -85,9 +85,8 @@ namespace Ixvera.IFace.Peripheralsi
                     ch.Free(data);
 
                     Instance.SetAttributes(attributes);
-                    int size = 0;
                     // An empty reply is sent so that the caller knows the set has finished.
-                    toSend = ch.Allocate(size);
+                    toSend = ch.Allocate(0);
                     break;
                 }
 
@@ -95,9 +94,8 @@ namespace Ixvera.IFace.Peripheralsi
                 {
                     ch.Free(data);
                     Instance.AutoAdjust();
-                    int size = 0;
                     // An empty reply is sent so that the caller knows the adjustment has finished.
-                    toSend = ch.Allocate(size);
+                    toSend = ch.Allocate(0);
                     break;
                 }
 

@@ -68,8 +68,7 @@ namespace Ixvera.IFace.Peripheralsi
                     ch.Free(data);
 
                     Instance.LightsChanged(lights);
-                    int size = 0;
-                    toSend = ch.Allocate(size);
+                    toSend = ch.Allocate(0);
                     break;
                 }
 

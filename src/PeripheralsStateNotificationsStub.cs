@@ -71,8 +71,7 @@ namespace Ixvera.IFace.Peripheralsi
                     ch.Free(data);
 
                     Instance.ErrorListChanged(errors);
-                    int size = 0;
-                    toSend = ch.Allocate(size);
+                    toSend = ch.Allocate(0);
                     break;
                 }
 

@@ -85,8 +85,7 @@ namespace Ixvera.IFace.Peripheralsi
                     ISnmpSettings client = SnmpSettingsMarshaller.Decode(data.Reader, ch, mBrokers);
                     ch.Free(data);
                     Instance.RegisterSnmpSettings(name, client);
-                    int sizeOf = 0;
-                    result = ch.Allocate(sizeOf);
+                    result = ch.Allocate(0);
                     break;
                 }
                 case FunctionID.PERIPHERALS_UNREGISTER_SNMP_SETTINGS:
@@ -94,8 +93,7 @@ namespace Ixvera.IFace.Peripheralsi
                     ISnmpSettings client = SnmpSettingsMarshaller.Decode(data.Reader, ch, mBrokers);
                     ch.Free(data);
                     Instance.UnregisterSnmpSettings(client);
-                    int sizeOf = 0;
-                    result = ch.Allocate(sizeOf);
+                    result = ch.Allocate(0);
                     break;
                 }
                 case FunctionID.PERIPHERALS_REGISTER_WSD_SETTINGS:
@@ -104,8 +102,7 @@ namespace Ixvera.IFace.Peripheralsi
                     IWsdPrintSettings client = WsdPrintSettingsMarshaller.Decode(data.Reader, ch, mBrokers);
                     ch.Free(data);
                     Instance.RegisterWsdSettings(name, client);
-                    int sizeOf = 0;
-                    result = ch.Allocate(sizeOf);
+                    result = ch.Allocate(0);
                     break;
                 }
                 case FunctionID.PERIPHERALS_UNREGISTER_WSD_SETTINGS:
@@ -113,8 +110,7 @@ namespace Ixvera.IFace.Peripheralsi
                     IWsdPrintSettings client = WsdPrintSettingsMarshaller.Decode(data.Reader, ch, mBrokers);
                     ch.Free(data);
                     Instance.UnregisterWsdSettings(client);
-                    int sizeOf = 0;
-                    result = ch.Allocate(sizeOf);
+                    result = ch.Allocate(0);
                     break;
                 }
                 default:

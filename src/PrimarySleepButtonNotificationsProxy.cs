@@ -69,8 +69,7 @@ namespace Ixvera.IFace.Peripheralsi
         public void NotifySleepButtonPressed()
         {
             // 9 bytes: stub id (4) + module id (1) + function id (4); this call has no arguments.
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.PRIMARYSLEEPBUTTONNOTIFICATIONS_NOTIFY_SLEEP_BUTTON_PRESSED, mConnectionHandler);

@@ -65,8 +65,7 @@ namespace Ixvera.IFace.Peripheralsi
                         // slow listener call.
                         ch.Free(data);
                         Instance.NotifySleepButtonPressed();
-                        int _size = 0;
-                        _retData = ch.Allocate(_size);
+                        _retData = ch.Allocate(0);
 
                         break;
                     }

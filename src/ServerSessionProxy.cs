@@ -58,9 +58,7 @@ internal class ServerSessionProxy : IServerSession, Ixvera.Proglibs.Ipc2.IProxy
         if (mConnectionHandler.IsConnected)
         {
             // 13 bytes = 4 (stub id) + 1 (module id) + 4 (function id) + 4 (reference count).
-            int size = 13;
-
-            Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(size);
+            Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(13);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(data.Writer, mModuleId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, (int)FunctionID.SERVERSESSION__REMOVE_REF, mConnectionHandler);
@@ -213,9 +211,7 @@ internal class ServerSessionProxy : IServerSession, Ixvera.Proglibs.Ipc2.IProxy
     /// </summary>
     public Ixvera.IFace.Peripheralsi.IConsole RegisterConsoleObserver()
     {
-        int size = 9;
-
-        Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(size);
+        Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(9);
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, StubId, mConnectionHandler);
         Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(data.Writer, mModuleId, mConnectionHandler);
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, (int)FunctionID.SERVERSESSION_REGISTER_CONSOLE_OBSERVER, mConnectionHandler);
@@ -287,9 +283,7 @@ internal class ServerSessionProxy : IServerSession, Ixvera.Proglibs.Ipc2.IProxy
     /// </summary>
     public void UnregisterClient()
     {
-        int size = 9;
-
-        Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(size);
+        Ixvera.Proglibs.Ipc2.ByteStream data = mConnectionHandler.Allocate(9);
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, StubId, mConnectionHandler);
         Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(data.Writer, mModuleId, mConnectionHandler);
         Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(data.Writer, (int)FunctionID.SERVERSESSION_UNREGISTER_CLIENT, mConnectionHandler);

@@ -45,7 +45,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
         Ixvera.Proglibs.Ipc2.ByteStream result = null;
 
         // Read only to move past the module id. Its value is not checked.
-        byte moduleId = Ixvera.Proglibs.Ipc2.ByteMarshaller.Decode(data.Reader, ch);
+        Ixvera.Proglibs.Ipc2.ByteMarshaller.Decode(data.Reader, ch);
         int methodId = Ixvera.Proglibs.Ipc2.IntMarshaller.Decode(data.Reader, ch);
         var methodType = (FunctionID)methodId;
         switch (methodType)
@@ -71,8 +71,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 // An empty reply still has to be sent, because the proxy waits for one on every
                 // call.
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_BUTTON_PRESSED:
@@ -83,8 +82,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.ButtonPressed(button);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_SET_LIGHTS:
@@ -95,8 +93,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.SetLights(lights);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_SET_POWER:
@@ -107,8 +104,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.SetPower(on);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_SET_ENGINE_POWER:
@@ -119,8 +115,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.SetEnginePower(on);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_SET_BUZZER:
@@ -131,8 +126,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.SetBuzzer(enable);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_SET_TOUCH_SCREEN:
@@ -143,8 +137,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.SetTouchScreen(on);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_REGISTER_CONSOLE_OBSERVER:
@@ -169,8 +162,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.RegisterPeripheralsStateObserver(client);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_REGISTER_PRIMARY_SOFTSWITCH_OBSERVER:
@@ -181,8 +173,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.RegisterPrimarySoftswitchObserver(observer);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_REGISTER_LIGHTS_STATE_OBSERVER:
@@ -193,8 +184,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.RegisterLightsStateObserver(client);
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             case FunctionID.SERVERSESSION_UNREGISTER_CLIENT:
@@ -203,8 +193,7 @@ internal class ServerSessionStub : Ixvera.Proglibs.Ipc2.IStub
 
                 Instance.UnregisterClient();
 
-                int resultSize = 0;
-                result = ch.Allocate(resultSize);
+                result = ch.Allocate(0);
             }
             break;
             default:

@@ -74,8 +74,7 @@ namespace Ixvera.IFace.Peripheralsi
         {
             // Request is 9 bytes: stub id (4) + module id (1) + function id (4); every getter
             // below uses the same layout.
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_ENABLED, mConnectionHandler);
@@ -92,8 +91,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public bool GetJobMibEnabled()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_JOB_MIB_ENABLED, mConnectionHandler);
@@ -106,8 +104,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public bool GetV1V2cEnabled()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_V1_V2C_ENABLED, mConnectionHandler);
@@ -120,8 +117,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public bool GetV1V2cWriteAccessEnabled()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_V1_V2C_WRITE_ACCESS_ENABLED, mConnectionHandler);
@@ -134,8 +130,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public List<Community> GetV1V2cCommunities()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_V1_V2C_COMMUNITIES, mConnectionHandler);
@@ -150,8 +145,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public List<Authorisation> GetAuthorisations()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_AUTHORISATIONS, mConnectionHandler);
@@ -164,8 +158,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public string GetV3EngineId()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_V3_ENGINE_ID, mConnectionHandler);
@@ -179,8 +172,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public bool GetIxveraMibEnabled()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_IXVERA_MIB_ENABLED, mConnectionHandler);
@@ -193,8 +185,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public bool GetCanonMibEnabled()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_CANON_MIB_ENABLED, mConnectionHandler);
@@ -207,8 +198,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         public bool GetPpmPpgMibEnabled()
         {
-            int _size = 9;
-            ByteStream _sendData = mConnectionHandler.Allocate(_size);
+            ByteStream _sendData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(_sendData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(_sendData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_PPM_PPG_MIB_ENABLED, mConnectionHandler);

@@ -83,8 +83,7 @@ namespace Ixvera.IFace.Peripheralsi
         public bool GetEnabled()
         {
             // 9 bytes: stub id 4 + module id 1 + function id 4; getters send no arguments.
-            int sizeOfRequestProxyTemp = 9;
-            ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
+            ByteStream requestData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_ENABLED, mConnectionHandler);
@@ -105,8 +104,7 @@ namespace Ixvera.IFace.Peripheralsi
         public int GetMetaDataVersion()
         {
             // Same 9-byte request layout as GetEnabled.
-            int sizeOfRequestProxyTemp = 9;
-            ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
+            ByteStream requestData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_META_DATA_VERSION, mConnectionHandler);
@@ -123,8 +121,7 @@ namespace Ixvera.IFace.Peripheralsi
         public string GetEndPointReferenceAddress()
         {
             // Same 9-byte request layout; the reply is a marshalled string.
-            int sizeOfRequestProxyTemp = 9;
-            ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
+            ByteStream requestData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_END_POINT_REFERENCE_ADDRESS, mConnectionHandler);
@@ -141,8 +138,7 @@ namespace Ixvera.IFace.Peripheralsi
         public string GetXAddress()
         {
             // Same 9-byte request layout; the reply is a marshalled string.
-            int sizeOfRequestProxyTemp = 9;
-            ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
+            ByteStream requestData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_XADDRESS, mConnectionHandler);
@@ -159,8 +155,7 @@ namespace Ixvera.IFace.Peripheralsi
         public int GetWsdInstanceId()
         {
             // Same 9-byte request layout; the reply is a 4-byte int.
-            int sizeOfRequestProxyTemp = 9;
-            ByteStream requestData = mConnectionHandler.Allocate(sizeOfRequestProxyTemp);
+            ByteStream requestData = mConnectionHandler.Allocate(9);
             IntMarshaller.Encode(requestData.Writer, StubId, mConnectionHandler);
             ByteMarshaller.Encode(requestData.Writer, mModuleId, mConnectionHandler);
             IntMarshaller.Encode(requestData.Writer, (int)FunctionID.WSDPRINTSETTINGS_GET_WSD_INSTANCE_ID, mConnectionHandler);
