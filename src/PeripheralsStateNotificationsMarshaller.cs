@@ -35,14 +35,14 @@ public static class PeripheralsStateNotificationsMarshaller
 
 	public static IPeripheralsStateNotifications Decode(BinaryReader data, Ixvera.Proglibs.Ipc2.ConnectionHandler ch, IInterfaceBrokers brokers)
 	{
-		IPeripheralsStateNotifications peripheralsstatenotifications = null;
+		IPeripheralsStateNotifications peripheralsStateNotifications = null;
 
 		// The id refers to a client stub. The server wraps it in a proxy, while the client finds
 		// its own stub.
 		int id = data.ReadInt32();
 		if (ch.IsServer)
 		{
-			peripheralsstatenotifications = (ch.GetOrCreateProxy(id, (stubId, handler) =>
+			peripheralsStateNotifications = (ch.GetOrCreateProxy(id, (stubId, handler) =>
 			{
 				return brokers.Peripheralsi.MakePeripheralsStateNotificationsProxy(stubId, handler, brokers);
 			}) as IPeripheralsStateNotifications);
@@ -50,10 +50,10 @@ public static class PeripheralsStateNotificationsMarshaller
 		else
 		{
 			Ixvera.Proglibs.Ipc2.IStub stub = ch.GetStub(id);
-			peripheralsstatenotifications = brokers.Peripheralsi.GetPeripheralsStateNotificationsInstance(stub);
+			peripheralsStateNotifications = brokers.Peripheralsi.GetPeripheralsStateNotificationsInstance(stub);
 		}
 
-		return peripheralsstatenotifications;
+		return peripheralsStateNotifications;
 	}
 
 }

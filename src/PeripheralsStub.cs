@@ -123,7 +123,7 @@ namespace Ixvera.IFace.Peripheralsi
         }
         /// <summary>
         /// Not locked here. Adjustments go through the connection (see
-        /// DecreaseStubReferenceCountLocked), which is expected to serialize them.
+        /// DecreaseReferenceCountLocked), which is expected to serialize them.
         /// </summary>
         public void IncreaseReferenceCount()
         {

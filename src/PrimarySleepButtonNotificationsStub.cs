@@ -50,8 +50,8 @@ namespace Ixvera.IFace.Peripheralsi
                     {
                         // Count the proxy accumulated; subtracting it at once balances every
                         // reference handed out to that proxy.
-                        int _premoveCount = IntMarshaller.Decode(data.Reader, ch);
-                        DecreaseReferenceCountLocked(_premoveCount);
+                        int amount = IntMarshaller.Decode(data.Reader, ch);
+                        DecreaseReferenceCountLocked(amount);
 
                         // An empty reply still goes back because the proxy sends with a wait for
                         // an answer.

@@ -35,7 +35,7 @@ namespace Ixvera.IFace.Peripheralsi
         
         public static ISnmpSettings Decode(BinaryReader data, ConnectionHandler ch, IInterfaceBrokers brokers)
         {
-            ISnmpSettings _val = null;
+            ISnmpSettings instance = null;
             // The id is read first on both sides; what it maps to depends on which side this is.
             int stubId = data.ReadInt32();
             
@@ -43,16 +43,16 @@ namespace Ixvera.IFace.Peripheralsi
             {
                 // Server side wraps the id in a proxy, reusing one already created for the same
                 // id.
-                _val =  ch.GetOrCreateProxy(stubId, (int supplyId, ConnectionHandler handler) => brokers.Peripheralsi.MakeSnmpSettingsProxy(supplyId, handler, brokers)) as ISnmpSettings;
+                instance =  ch.GetOrCreateProxy(stubId, (int id, ConnectionHandler handler) => brokers.Peripheralsi.MakeSnmpSettingsProxy(id, handler, brokers)) as ISnmpSettings;
             }
             else
             {
                 // Client side maps the id back to its own stub and extracts the original object.
                 IStub stub = ch.GetStub(stubId);
-                _val = brokers.Peripheralsi.GetSnmpSettingsInstance(stub);
+                instance = brokers.Peripheralsi.GetSnmpSettingsInstance(stub);
             }
             
-            return _val;
+            return instance;
         }
     }
 }

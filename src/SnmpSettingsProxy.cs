@@ -82,12 +82,12 @@ namespace Ixvera.IFace.Peripheralsi
             // A null reply means the connection dropped, and a getter has no value to return
             // without it.
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             // Keeps this proxy alive through the send, so the finalizer cannot release the stub
             // while a call is in flight.
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public bool GetJobMibEnabled()
         {
@@ -97,10 +97,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_JOB_MIB_ENABLED, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetJobMibEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public bool GetV1V2cEnabled()
         {
@@ -110,10 +110,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_V1_V2C_ENABLED, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetV1V2cEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public bool GetV1V2cWriteAccessEnabled()
         {
@@ -123,10 +123,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_V1_V2C_WRITE_ACCESS_ENABLED, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetV1V2cWriteAccessEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public List<Community> GetV1V2cCommunities()
         {
@@ -138,10 +138,10 @@ namespace Ixvera.IFace.Peripheralsi
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetV1V2cCommunities' has a return value or out params!");
             // Lists are decoded with mBrokers because their elements may in turn carry references
             // to remote objects.
-            List<Community> _val = CommunitiesMarshaller.Decode(_returnData.Reader, mConnectionHandler, mBrokers);
+            List<Community> returnValue = CommunitiesMarshaller.Decode(_returnData.Reader, mConnectionHandler, mBrokers);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public List<Authorisation> GetAuthorisations()
         {
@@ -151,10 +151,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_AUTHORISATIONS, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetAuthorisations' has a return value or out params!");
-            List<Authorisation> _val = AuthorisationsMarshaller.Decode(_returnData.Reader, mConnectionHandler, mBrokers);
+            List<Authorisation> returnValue = AuthorisationsMarshaller.Decode(_returnData.Reader, mConnectionHandler, mBrokers);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public string GetV3EngineId()
         {
@@ -165,10 +165,10 @@ namespace Ixvera.IFace.Peripheralsi
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetV3EngineId' has a return value or out params!");
             // The engine ID travels as a string, exactly as the stub's StringMarshaller wrote it.
-            string _val = StringMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            string returnValue = StringMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public bool GetIxveraMibEnabled()
         {
@@ -178,10 +178,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_IXVERA_MIB_ENABLED, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetIxveraMibEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public bool GetCanonMibEnabled()
         {
@@ -191,10 +191,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_CANON_MIB_ENABLED, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetCanonMibEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
         public bool GetPpmPpgMibEnabled()
         {
@@ -204,10 +204,10 @@ namespace Ixvera.IFace.Peripheralsi
             IntMarshaller.Encode(_sendData.Writer, (int)FunctionID.SNMPSETTINGS_GET_PPM_PPG_MIB_ENABLED, mConnectionHandler);
             ByteStream _returnData = mConnectionHandler.Send(_sendData, true);
             Dus.Assert(_returnData != null, "The connection was lost unexpectedly during method call but 'SnmpSettings.GetPpmPpgMibEnabled' has a return value or out params!");
-            bool _val = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
+            bool returnValue = BoolMarshaller.Decode(_returnData.Reader, mConnectionHandler);
             mConnectionHandler.Free(_returnData);
             GC.KeepAlive(this);
-            return _val;
+            return returnValue;
         }
     }
 }

@@ -48,8 +48,8 @@ namespace Ixvera.IFace.Peripheralsi
                 case FunctionID.SNMPSETTINGS__REMOVE_REF:
                     {
                         // Subtracts all references the proxy accumulated in one message.
-                        int _premoveCount = IntMarshaller.Decode(data.Reader, ch);
-                        DecreaseReferenceCountLocked(_premoveCount);
+                        int amount = IntMarshaller.Decode(data.Reader, ch);
+                        DecreaseReferenceCountLocked(amount);
 
                         // An empty reply is still sent because the proxy waits for an answer to
                         // every message.
@@ -62,106 +62,106 @@ namespace Ixvera.IFace.Peripheralsi
                         // Getters take no arguments, so the request buffer is freed before calling
                         // the instance.
                         ch.Free(data);
-                        bool _pret0 = Instance.GetEnabled();
+                        bool returnValue = Instance.GetEnabled();
                         int _size = 0;
                         // The reply is sized exactly from the marshaller before allocation; the
                         // size and the encoding must describe the same value.
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_JOB_MIB_ENABLED:
                     {
                         ch.Free(data);
-                        bool _pret0 = Instance.GetJobMibEnabled();
+                        bool returnValue = Instance.GetJobMibEnabled();
                         int _size = 0;
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_V1_V2C_ENABLED:
                     {
                         ch.Free(data);
-                        bool _pret0 = Instance.GetV1V2cEnabled();
+                        bool returnValue = Instance.GetV1V2cEnabled();
                         int _size = 0;
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_V1_V2C_WRITE_ACCESS_ENABLED:
                     {
                         ch.Free(data);
-                        bool _pret0 = Instance.GetV1V2cWriteAccessEnabled();
+                        bool returnValue = Instance.GetV1V2cWriteAccessEnabled();
                         int _size = 0;
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_V1_V2C_COMMUNITIES:
                     {
                         ch.Free(data);
-                        List<Community> _pret0 = Instance.GetV1V2cCommunities();
+                        List<Community> returnValue = Instance.GetV1V2cCommunities();
                         int _size = 0;
-                        _size += CommunitiesMarshaller.SizeOf(_pret0);
+                        _size += CommunitiesMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
                         // Elements may be objects that need stubs, hence mBrokers is passed.
-                        CommunitiesMarshaller.Encode(_retData.Writer, _pret0, ch, mBrokers);
+                        CommunitiesMarshaller.Encode(_retData.Writer, returnValue, ch, mBrokers);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_AUTHORISATIONS:
                     {
                         ch.Free(data);
-                        List<Authorisation> _pret0 = Instance.GetAuthorisations();
+                        List<Authorisation> returnValue = Instance.GetAuthorisations();
                         int _size = 0;
-                        _size += AuthorisationsMarshaller.SizeOf(_pret0);
+                        _size += AuthorisationsMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        AuthorisationsMarshaller.Encode(_retData.Writer, _pret0, ch, mBrokers);
+                        AuthorisationsMarshaller.Encode(_retData.Writer, returnValue, ch, mBrokers);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_V3_ENGINE_ID:
                     {
                         ch.Free(data);
-                        string _pret0 = Instance.GetV3EngineId();
+                        string returnValue = Instance.GetV3EngineId();
                         int _size = 0;
                         // The size comes from the actual string, so the engine ID's length sets
                         // the reply length.
-                        _size += StringMarshaller.SizeOf(_pret0);
+                        _size += StringMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        StringMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        StringMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_IXVERA_MIB_ENABLED:
                     {
                         ch.Free(data);
-                        bool _pret0 = Instance.GetIxveraMibEnabled();
+                        bool returnValue = Instance.GetIxveraMibEnabled();
                         int _size = 0;
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_CANON_MIB_ENABLED:
                     {
                         ch.Free(data);
-                        bool _pret0 = Instance.GetCanonMibEnabled();
+                        bool returnValue = Instance.GetCanonMibEnabled();
                         int _size = 0;
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 case FunctionID.SNMPSETTINGS_GET_PPM_PPG_MIB_ENABLED:
                     {
                         ch.Free(data);
-                        bool _pret0 = Instance.GetPpmPpgMibEnabled();
+                        bool returnValue = Instance.GetPpmPpgMibEnabled();
                         int _size = 0;
-                        _size += BoolMarshaller.SizeOf(_pret0);
+                        _size += BoolMarshaller.SizeOf(returnValue);
                         _retData = ch.Allocate(_size);
-                        BoolMarshaller.Encode(_retData.Writer, _pret0, ch);
+                        BoolMarshaller.Encode(_retData.Writer, returnValue, ch);
                         break;
                     }
                 default:

@@ -51,16 +51,16 @@ namespace Ixvera.IFace.Peripheralsi
             if (mConnectionHandler.IsConnected)
             {
                 // 13 bytes: stub id 4 + module id 1 + function id 4 + reference count 4.
-                ByteStream byteStreamProxyTemp = mConnectionHandler.Allocate(13);
-                IntMarshaller.Encode(byteStreamProxyTemp.Writer, StubId, mConnectionHandler);
-                ByteMarshaller.Encode(byteStreamProxyTemp.Writer, mModuleId, mConnectionHandler);
+                ByteStream data = mConnectionHandler.Allocate(13);
+                IntMarshaller.Encode(data.Writer, StubId, mConnectionHandler);
+                ByteMarshaller.Encode(data.Writer, mModuleId, mConnectionHandler);
                 // The stub decodes the count that follows and lowers its own count by it.
-                IntMarshaller.Encode(byteStreamProxyTemp.Writer, (int)FunctionID.WSDPRINTSETTINGS__REMOVE_REF, mConnectionHandler);
+                IntMarshaller.Encode(data.Writer, (int)FunctionID.WSDPRINTSETTINGS__REMOVE_REF, mConnectionHandler);
                 // Sends the whole local count at once, so the stub drops every reference this
                 // proxy holds in one message.
-                IntMarshaller.Encode(byteStreamProxyTemp.Writer, mReferenceCount, mConnectionHandler);
-                byteStreamProxyTemp = mConnectionHandler.Send(byteStreamProxyTemp, true);
-                mConnectionHandler.Free(byteStreamProxyTemp);
+                IntMarshaller.Encode(data.Writer, mReferenceCount, mConnectionHandler);
+                ByteStream reply = mConnectionHandler.Send(data, true);
+                mConnectionHandler.Free(reply);
             }
 
             mConnectionHandler.RemoveProxy(StubId);
