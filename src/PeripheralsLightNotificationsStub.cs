@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace Ixvera.IFace.Peripheralsi
 {
     /// <summary>
-    /// Server-side end that passes light notifications to one local IPeripheralsLightNotifications
+    /// Client-side end that passes light notifications to one local IPeripheralsLightNotifications
     /// instance.
     /// </summary>
     internal class PeripheralsLightNotificationsStub : IStub

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace Ixvera.IFace.Peripheralsi
 {
     /// <summary>
-    /// Server-side end that receives messages for one local IPeripheralsStateNotifications instance
+    /// Client-side end that receives messages for one local IPeripheralsStateNotifications instance
     /// and calls it.
     /// </summary>
     internal class PeripheralsStateNotificationsStub : IStub

@@ -3,7 +3,7 @@ using Ixvera.Proglibs.Dus;
 namespace Ixvera.IFace.Peripheralsi
 {
     /// <summary>
-    /// Server-side end that decodes incoming messages and forwards them to the local
+    /// Client-side end that decodes incoming messages and forwards them to the local
     /// IPrimarySleepButtonNotifications instance.
     /// </summary>
     class PrimarySleepButtonNotificationsStub : IStub

@@ -4,7 +4,7 @@ using Ixvera.Proglibs.Dus;
 namespace Ixvera.IFace.Peripheralsi
 {
     /// <summary>
-    /// Server-side end for ISnmpSettings: decodes the function id and answers with the encoded
+    /// Client-side end for ISnmpSettings: decodes the function id and answers with the encoded
     /// result of the local instance.
     /// </summary>
     class SnmpSettingsStub : IStub

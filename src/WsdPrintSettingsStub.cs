@@ -4,7 +4,7 @@ using Ixvera.Proglibs.Dus;
 namespace Ixvera.IFace.Peripheralsi
 {
     /// <summary>
-    /// Server-side end that holds the real instance and answers requests addressed to its id.
+    /// Client-side end that holds the real instance and answers requests addressed to its id.
     /// </summary>
     internal class WsdPrintSettingsStub : IStub
     {
